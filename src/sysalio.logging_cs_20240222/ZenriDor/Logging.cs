@@ -418,7 +418,7 @@ namespace ZenriDor
             else if (_node == logging_tv.Nodes["IF"].Nodes["GIGE"])
             {
                 stringItems.Add(logFilePath + @"sc2_GigE");
-                stringItems.Add(logFilePath + @"sc2_Gige2");
+                stringItems.Add(logFilePath + @"SC2_Gige2");
             }
             else if (_node == logging_tv.Nodes["IF"].Nodes["USB"])
             {
@@ -606,7 +606,7 @@ namespace ZenriDor
                 if(logging_tv.Nodes["IF"].Nodes["GIGE"].Checked)
                 {
                     createFileFullAccess(logFilePath + @"sc2_GigE.log", string.Empty);
-                    createFileFullAccess(logFilePath + @"sc2_Gige2.log", string.Empty);
+                    createFileFullAccess(logFilePath + @"SC2_Gige2.log", string.Empty);
                 }
                 if (logging_tv.Nodes["IF"].Nodes["USB"].Checked)
                 {
@@ -926,12 +926,12 @@ namespace ZenriDor
                         {
                             if (i == 1)
                             {
-                                networkAdapters += string.Format("{0:X2}]\r\n", bytes[i - 1]);
+                                networkAdapters += string.Format("{0:X2}]\r\n", bytes[bytes.Length - i]);
 
                             }
                             else
                             {
-                                networkAdapters += string.Format("{0:X2}-", bytes[i - 1]);
+                                networkAdapters += string.Format("{0:X2}-", bytes[bytes.Length - i]);
                             }
                         }
                     }
@@ -1131,7 +1131,15 @@ namespace ZenriDor
             var fileInfo = new FileInfo(fullPath);
             // Get a FileSecurity object that represents the 
             // current security settings.
-            var fSecurity = fileInfo.GetAccessControl();
+            FileSecurity fSecurity;
+            try
+            {
+                fSecurity = fileInfo.GetAccessControl();
+            }
+            catch (PlatformNotSupportedException)
+            {
+                return; // no file ACLs on this platform (Mono)
+            }
             fSecurity.SetAccessRuleProtection(true, false);
             // Clear existing rules
             foreach (FileSystemAccessRule rule in fSecurity.GetAccessRules(true, true, typeof(System.Security.Principal.NTAccount)))
