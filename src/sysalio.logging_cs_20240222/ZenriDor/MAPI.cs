@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace ZenriDor
@@ -70,24 +71,14 @@ namespace ZenriDor
 
         public void SendMailPopup(string subject, string body)
         {
-            List<object> recipDescs = new List<object>();
-            foreach (string address in recipientsTo)
-            {
-                recipDescs.Add(new MapiRecipDesc { recipClass = MAPI_TO, name = address, address = "SMTP:" + address });
-            }
-            List<object> fileDescs = new List<object>();
-            foreach (string fileName in attachments)
-            {
-                fileDescs.Add(new MapiFileDesc { position = -1, pathName = fileName, fileName = System.IO.Path.GetFileName(fileName) });
-            }
             MapiMessage message = new MapiMessage
             {
                 subject    = subject,
                 noteText   = body,
-                recipCount = recipDescs.Count,
-                recips     = AllocArray(recipDescs),
-                fileCount  = fileDescs.Count,
-                files      = AllocArray(fileDescs)
+                recipCount = recipientsTo.Count,
+                recips     = AllocArray(recipientsTo.Select(address => new MapiRecipDesc { recipClass = MAPI_TO, name = address, address = "SMTP:" + address }).ToArray()),
+                fileCount  = attachments.Count,
+                files      = AllocArray(attachments.Select(fileName => new MapiFileDesc { position = -1, pathName = fileName, fileName = System.IO.Path.GetFileName(fileName) }).ToArray())
             };
             try
             {
@@ -95,36 +86,28 @@ namespace ZenriDor
             }
             finally
             {
-                FreeArray(message.recips, recipDescs);
-                FreeArray(message.files, fileDescs);
+                FreeArray<MapiRecipDesc>(message.recips, message.recipCount);
+                FreeArray<MapiFileDesc>(message.files, message.fileCount);
             }
         }
 
-        private static IntPtr AllocArray(List<object> items)
+        private static IntPtr AllocArray<T>(T[] items)
         {
-            if (items.Count == 0)
-            {
-                return IntPtr.Zero;
-            }
-            int size = Marshal.SizeOf(items[0].GetType());
-            IntPtr array = Marshal.AllocHGlobal(size * items.Count);
-            for (int i = 0; i < items.Count; i++)
+            int size = Marshal.SizeOf(typeof(T));
+            IntPtr array = Marshal.AllocHGlobal(size * items.Length);
+            for (int i = 0; i < items.Length; i++)
             {
                 Marshal.StructureToPtr(items[i], array + i * size, false);
             }
             return array;
         }
 
-        private static void FreeArray(IntPtr array, List<object> items)
+        private static void FreeArray<T>(IntPtr array, int count)
         {
-            if (array == IntPtr.Zero)
+            int size = Marshal.SizeOf(typeof(T));
+            for (int i = 0; i < count; i++)
             {
-                return;
-            }
-            int size = Marshal.SizeOf(items[0].GetType());
-            for (int i = 0; i < items.Count; i++)
-            {
-                Marshal.DestroyStructure(array + i * size, items[i].GetType());
+                Marshal.DestroyStructure(array + i * size, typeof(T));
             }
             Marshal.FreeHGlobal(array);
         }
