@@ -967,18 +967,18 @@ namespace ZenriDor
                 {
                     return;
                 }
-                var conflFils = Path.Combine(logFilePath, @"conflicts.nfo");
-                if (File.Exists(conflFils))
+                var conflictsFile = Path.Combine(logFilePath, @"conflicts.nfo");
+                if (File.Exists(conflictsFile))
                 {
-                    File.Delete(conflFils);
+                    File.Delete(conflictsFile);
                 }
-                string proccessArguments = " /nfo ";
-                proccessArguments += conflFils;
-                proccessArguments += " /categories ";
-                proccessArguments += "+SystemSummary+ComponentsProblemDevices+ResourcesConflicts";
-                proccessArguments += "+ResourcesDMA+ResourcesForcedHardware+ResourcesIO+ResourcesIRQS+ResourcesMemory";
-                proccessArguments += "+ComponentsDisplay";
-                Process sysConf = System.Diagnostics.Process.Start(msinfoPath, proccessArguments);
+                string processArguments = " /nfo ";
+                processArguments += conflictsFile;
+                processArguments += " /categories ";
+                processArguments += "+SystemSummary+ComponentsProblemDevices+ResourcesConflicts";
+                processArguments += "+ResourcesDMA+ResourcesForcedHardware+ResourcesIO+ResourcesIRQS+ResourcesMemory";
+                processArguments += "+ComponentsDisplay";
+                Process sysConf = System.Diagnostics.Process.Start(msinfoPath, processArguments);
                 sysConf.WaitForExit(1000*60*60);
             }
             catch(Exception ex)
@@ -1004,25 +1004,25 @@ namespace ZenriDor
                             mainFileString += string.Format("hex:");
                             byte[] binaryValue = (byte[])currentKey.GetValue(curValueName);
                             // + 1 = =, 4+quotes
-                            long Size = 1 + curValueName.Length + 2 + 4;
+                            long lineLength = 1 + curValueName.Length + 2 + 4;
                             for (int i = 0; i < binaryValue.Length; i++)
                             {
                                 if (i == binaryValue.Length - 1)
                                 {
                                     mainFileString += string.Format("{0:X2}\r\n", binaryValue[i]);
-                                    Size = 0;
+                                    lineLength = 0;
                                 }
                                 else
                                 {
-                                    if (Size > 73)
+                                    if (lineLength > 73)
                                     {
                                         mainFileString += string.Format("{0:X2},\\\r\n  ", binaryValue[i]);
-                                        Size = 2;
+                                        lineLength = 2;
                                     }
                                     else
                                     {
                                         mainFileString += string.Format("{0:X2},", binaryValue[i]);
-                                        Size += 3;
+                                        lineLength += 3;
                                     }
                                 }
                             }
