@@ -921,7 +921,7 @@ namespace ZenriDor
                     if (adapter.GetPhysicalAddress().ToString().Length > 0)
                     {
                         byte[] bytes = adapter.GetPhysicalAddress().GetAddressBytes();
-                        networkAdapters += string.Format("Physical address: [0x");
+                        networkAdapters += "Physical address: [0x";
                         for (int i = bytes.Length; i > 0; i--)
                         {
                             if (i == 1)
@@ -1001,7 +1001,7 @@ namespace ZenriDor
                     switch (curValType)
                     {
                         case RegistryValueKind.Binary:
-                            mainFileString += string.Format("hex:");
+                            mainFileString += "hex:";
                             byte[] binaryValue = (byte[])currentKey.GetValue(curValueName);
                             // + 1 = =, 4+quotes
                             long lineLength = 1 + curValueName.Length + 2 + 4;
